@@ -1,0 +1,12 @@
+namespace Dalvorio.Discord.Slash;
+
+/// <summary>
+/// A handler for a single slash command. Implementations declare their own command definition
+/// and handle the actual invocation when Discord dispatches an interaction.
+/// </summary>
+public interface ISlashCommandHandler
+{
+    global::Discord.NetApi.Slash.SlashCommandDefinition Definition { get; }
+
+    Task HandleAsync(global::Discord.NetApi.Slash.ISlashCommandContext ctx, CancellationToken ct = default);
+}
