@@ -95,10 +95,10 @@ app.MapPost("/api/v10/{**path}", async (HttpRequest request, string path) =>
     Record($"{request.Method} /api/v10/{path}", body);
     var parts = path.Split('/');
     if (parts[0] == "interactions") return Results.NoContent();
-    var answer = body?.AsObject().DeepClone().AsObject() ?? new JsonObject();
-    answer["id"] = Snowflake();
     if (parts[0] == "applications")
     {
+        var answer = body!.DeepClone().AsObject();
+        answer["id"] = Snowflake();
         answer["application_id"] = AppId;
         answer["version"] = Snowflake();
         if (parts[2] == "guilds") answer["guild_id"] = parts[3];
