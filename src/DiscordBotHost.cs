@@ -94,7 +94,8 @@ public sealed class DiscordBotHost
             {
                 try
                 {
-                    await ctx.FollowupAsync("An internal error occurred while processing this command.", ephemeral: true);
+                    const string error = "An internal error occurred while processing this command.";
+                    await (command.HasResponded ? ctx.FollowupAsync(error, ephemeral: true) : ctx.RespondAsync(error, ephemeral: true));
                 }
                 catch
                 {

@@ -21,7 +21,7 @@ internal sealed class DiscordNetSlashCommandContext : ISlashCommandContext
             return default;
         }
 
-        return (T)option.Value;
+        return option.Value is T value ? value : (T)Convert.ChangeType(option.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
     }
 
     public Task RespondAsync(string content, bool ephemeral = false, CancellationToken ct = default)

@@ -40,7 +40,7 @@ public class DiscordBotHostTests(GuildBot bot) : IClassFixture<GuildBot>
         var token = (string)sent["token"]!;
 
         Assert.Equal(("PROBE", 601UL, 400UL, (ulong?)300), (ctx.CommandName, ctx.UserId, ctx.ChannelId, ctx.GuildId));
-        Assert.Equal(5L, ctx.GetOption<long>("count"));
+        Assert.Equal((5L, 5), (ctx.GetOption<long>("count"), ctx.GetOption<int>("count")));
         Assert.Null(ctx.GetOption<string>("absent"));
         var respond = await bot.Recorded($"/interactions/{sent["id"]}/{token}/callback");
         Assert.Equal(("said in guild", 0), ((string?)respond["data"]!["content"], (int)respond["data"]!["flags"]!));
@@ -71,8 +71,8 @@ public class DiscordBotHostTests(GuildBot bot) : IClassFixture<GuildBot>
     {
         var sent = await bot.Push("command", new { name = "fail" });
 
-        var followup = await bot.Recorded($"/webhooks/200/{sent["token"]}");
-        Assert.Equal(("An internal error occurred while processing this command.", 64), ((string?)followup["content"], (int)followup["flags"]!));
+        var respond = await bot.Recorded($"/interactions/{sent["id"]}/");
+        Assert.Equal(("An internal error occurred while processing this command.", 64), ((string?)respond["data"]!["content"], (int)respond["data"]!["flags"]!));
     }
 
     [Theory]
