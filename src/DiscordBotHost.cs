@@ -1,4 +1,6 @@
+using Dalvorio.Discord.Slash;
 using Discord;
+using Discord.NetApi.Events;
 using Discord.NetApi.Slash;
 using Discord.WebSocket;
 
@@ -12,20 +14,20 @@ public sealed class DiscordBotHost
 {
     private readonly DiscordSocketClient _client;
     private readonly DiscordBotOptions _options;
-    private readonly IReadOnlyDictionary<string, Dalvorio.Discord.Slash.ISlashCommandHandler> _slashHandlers;
-    private readonly IReadOnlyList<Events.IMessageHandler> _messageHandlers;
+    private readonly IReadOnlyDictionary<string, ISlashCommandHandler> _slashHandlers;
+    private readonly IReadOnlyList<IMessageHandler> _messageHandlers;
 
     public DiscordBotHost(
         DiscordSocketClient client,
         DiscordBotOptions options,
-        IEnumerable<Dalvorio.Discord.Slash.ISlashCommandHandler>? slashHandlers = null,
-        IEnumerable<Events.IMessageHandler>? messageHandlers = null)
+        IEnumerable<ISlashCommandHandler>? slashHandlers = null,
+        IEnumerable<IMessageHandler>? messageHandlers = null)
     {
         _client = client;
         _options = options;
-        _slashHandlers = (slashHandlers ?? Array.Empty<Dalvorio.Discord.Slash.ISlashCommandHandler>())
+        _slashHandlers = (slashHandlers ?? Array.Empty<ISlashCommandHandler>())
             .ToDictionary(h => h.Definition.Name, StringComparer.OrdinalIgnoreCase);
-        _messageHandlers = (messageHandlers ?? Array.Empty<Events.IMessageHandler>()).ToList();
+        _messageHandlers = (messageHandlers ?? Array.Empty<IMessageHandler>()).ToList();
 
         _client.Ready += OnReady;
         _client.SlashCommandExecuted += OnSlashCommandExecuted;
@@ -114,7 +116,7 @@ public sealed class DiscordBotHost
             return Task.CompletedTask;
         }
 
-        var ctx = new Events.DiscordNetMessageContext(message);
+        var ctx = new DiscordNetMessageContext(message);
 
         foreach (var handler in _messageHandlers)
         {

@@ -7,7 +7,7 @@ namespace Discord.NetApi.Events;
 /// </summary>
 public interface IMessageContext
 {
-    Discord.IMessage Message { get; }
+    IMessage Message { get; }
 
     bool IsFromBot { get; }
 

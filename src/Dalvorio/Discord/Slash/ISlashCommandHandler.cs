@@ -1,3 +1,5 @@
+using Discord.NetApi.Slash;
+
 namespace Dalvorio.Discord.Slash;
 
 /// <summary>
@@ -6,7 +8,7 @@ namespace Dalvorio.Discord.Slash;
 /// </summary>
 public interface ISlashCommandHandler
 {
-    global::Discord.NetApi.Slash.SlashCommandDefinition Definition { get; }
+    SlashCommandDefinition Definition { get; }
 
-    Task HandleAsync(global::Discord.NetApi.Slash.ISlashCommandContext ctx, CancellationToken ct = default);
+    Task HandleAsync(ISlashCommandContext ctx, CancellationToken ct = default);
 }
